@@ -25,6 +25,30 @@ namespace GdsAttachments
 		public Connect()
 		{	
 		}
+
+		public void OnConnection(object application, Extensibility.ext_ConnectMode connectMode, object addInInst, ref System.Array custom)
+		{
+			applicationObject = (Microsoft.Office.Interop.Outlook.Application) application;
+			addInInstance = addInInst;
+			m_indexer = new Indexer(applicationObject) ;
+			m_fatalError = Init() ;
+			applicationObject.OptionsPagesAdd += new ApplicationEvents_11_OptionsPagesAddEventHandler(applicationObject_OptionsPagesAdd);
+
+			// Connected after the host's start-up, the host does not call OnStartupComplete.
+			if (connectMode != ext_ConnectMode.ext_cm_Startup)
+			{
+				OnStartupComplete(ref custom);
+			}
+		}
+
+		public void OnStartupComplete(ref System.Array custom)
+		{
+			object missing = System.Reflection.Missing.Value;
+			Microsoft.Office.Core.CommandBar commandBar = applicationObject.ActiveExplorer().CommandBars["Tools"] ;
+			attachmentsButton = (Microsoft.Office.Core.CommandBarButton) commandBar.Controls.Add(MsoControlType.msoControlButton, missing, missing, missing, true);
+			attachmentsButton.Caption = ButtonName;
+			attachmentsButton.Click += new _CommandBarButtonEvents_ClickEventHandler(gdsAttachmentsButton_Click);
+		}
 		
 		public void OnDisconnection(Extensibility.ext_DisconnectMode disconnectMode, ref System.Array custom)
 		{

@@ -201,7 +201,7 @@ namespace GdsAttachments
 		{
 			bool flag = true;
 
-			if(Directory.Exists(dir))
+			if(System.IO.Directory.Exists(dir))
 			{
 				try
 				{
@@ -209,7 +209,7 @@ namespace GdsAttachments
 					DeleteAllFiles(dir);
 
 					// Loop via the  sub directories
-					string[] dirs = Directory.GetDirectories(dir);
+					string[] dirs = System.IO.Directory.GetDirectories(dir);
 
 					// A failing subdirectory clears the flag, but the loop still goes on to the
 					// remaining ones.
@@ -223,7 +223,7 @@ namespace GdsAttachments
 					}
 				
 					// Remove the directory
-					Directory.Delete(dir);
+					System.IO.Directory.Delete(dir);
 				}
 				catch
 				{
@@ -655,7 +655,7 @@ namespace GdsAttachments
 		private static void DeleteAllFiles(string dir)
 		{
 			// Only top-level files are deleted here. Exceptions propagate to RemoveDir's catch.
-			string[] files = Directory.GetFiles(dir);
+			string[] files = System.IO.Directory.GetFiles(dir);
 
 			foreach( string file in files )
 			{

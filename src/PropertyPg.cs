@@ -334,37 +334,45 @@ namespace GdsAttachments
                 // Resolved once and cached, so the reflection cost is paid only on first use.
                 if (m_ppSite == null)
                 {
-                    // Finds the System.Windows.Forms assembly by taking the code base of mscorlib
-                    // and swapping the file name, which assumes both sit in the same framework
-                    // directory.
-                    Type stubType = typeof(Object);
-                    string assemblyCodeBase = System.Text.RegularExpressions.Regex.Replace(
-                        stubType.Assembly.CodeBase,
-                        "mscorlib.dll",
-                        "System.Windows.Forms.dll");
-                    // GetAssemblyName needs a plain file path, so the URI prefix is stripped
-                    // first.
-                    assemblyCodeBase = System.Text.RegularExpressions.Regex.Replace(
-                        assemblyCodeBase,
-                        "file:///", "");
-                    string fullAssemblyName = System.Reflection.AssemblyName.GetAssemblyName(
-                        assemblyCodeBase).FullName;
-                    // Reaches the internal IOleObject interface that UserControl implements, so
-                    // the OLE client site Outlook gave the page can be read through reflection.
-                    Type unsafeNativeMethodsType = Type.GetType(System.Reflection.Assembly.CreateQualifiedName(
-                        fullAssemblyName,
-                        "System.Windows.Forms.UnsafeNativeMethods"));
-                    Type ioleObjectType = unsafeNativeMethodsType.GetNestedType(
-                        "IOleObject");
-                    System.Reflection.MethodInfo methodInfo = ioleObjectType.GetMethod(
-                        "GetClientSite");
+                    try
+                    {
+                        // Finds the System.Windows.Forms assembly by taking the code base of mscorlib
+                        // and swapping the file name, which assumes both sit in the same framework
+                        // directory.
+                        Type stubType = typeof(Object);
+                        string assemblyCodeBase = System.Text.RegularExpressions.Regex.Replace(
+                            stubType.Assembly.CodeBase,
+                            "mscorlib.dll",
+                            "System.Windows.Forms.dll");
+                        // GetAssemblyName needs a plain file path, so the URI prefix is stripped
+                        // first.
+                        assemblyCodeBase = System.Text.RegularExpressions.Regex.Replace(
+                            assemblyCodeBase,
+                            "file:///", "");
+                        string fullAssemblyName = System.Reflection.AssemblyName.GetAssemblyName(
+                            assemblyCodeBase).FullName;
+                        // Reaches the internal IOleObject interface that UserControl implements, so
+                        // the OLE client site Outlook gave the page can be read through reflection.
+                        Type unsafeNativeMethodsType = Type.GetType(System.Reflection.Assembly.CreateQualifiedName(
+                            fullAssemblyName,
+                            "System.Windows.Forms.UnsafeNativeMethods"));
+                        Type ioleObjectType = unsafeNativeMethodsType.GetNestedType(
+                            "IOleObject");
+                        System.Reflection.MethodInfo methodInfo = ioleObjectType.GetMethod(
+                            "GetClientSite");
 
-                    object retParm = methodInfo.Invoke(
-                        this,
-                        null);
-                    // The client site is cast to PropertyPageSite; a host that supplies some other
-                    // site makes this cast throw.
-                    m_ppSite = (PropertyPageSite)retParm;
+                        object retParm = methodInfo.Invoke(
+                            this,
+                            null);
+                        // The client site is cast to PropertyPageSite; a host that supplies some other
+                        // site makes this cast throw.
+                        m_ppSite = (PropertyPageSite)retParm;
+                    }
+                    catch (System.Exception)
+                    {
+                        // Under Mono neither the code base nor UnsafeNativeMethods is there: the
+                        // page has no site, so setting Dirty only records the state.
+                    }
                 }
                 return m_ppSite;
             }
