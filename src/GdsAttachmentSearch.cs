@@ -242,6 +242,9 @@ namespace GdsAttachments
         {
             DataTable table = (DataTable)Table.DataSource;
             int nCol = table.Columns.Count;
+            // An empty grid, or the line after the last row, holds no mail to open.
+            if (Table.CurrentRowIndex < 0 || Table.CurrentRowIndex >= table.DefaultView.Count)
+                return;
             // Reads through DefaultView with CurrentRowIndex so that the row taken is the one
             // shown, even after the grid has been sorted.
             string ID = (string)table.DefaultView[Table.CurrentRowIndex][nCol - 2];
@@ -357,7 +360,7 @@ namespace GdsAttachments
                     status.Val = nItemRead;
                 } while (!nextQuery);
                 
-                status.Hide();
+                status.Close();
 
                 FileItem[] files = gds.Retrieve();
                 GenerateFilterData(files);

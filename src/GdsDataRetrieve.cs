@@ -51,6 +51,7 @@ namespace GdsAttachments
                     {
                         StreamReader reader = new StreamReader(m_wc.OpenRead(GoogleQuery));
                         string msg = reader.ReadToEnd();
+                        reader.Close();
                         // The service counts as alive only when the page at the search URL
                         // contains this text.
                         ret = (msg.LastIndexOf("Google Desktop Search Browser Requirements") > -1);
@@ -206,12 +207,13 @@ namespace GdsAttachments
         {
             StreamReader reader = new StreamReader(m_wc.OpenRead(query));
             string buffer = reader.ReadToEnd();
+            reader.Close();
             byte[] arr = new byte[buffer.Length];
             for (int i = 0; i < buffer.Length; i++)
             {
-                // Every character outside 0x20 to 0x7A becomes a space, one byte per character.
+                // Every character outside 0x20 to 0x7E becomes a space, one byte per character.
                 // The reader therefore sees only that range, and line breaks become spaces.
-                if (buffer[i] < 0x20 || buffer[i] > 0x7a)
+                if (buffer[i] < 0x20 || buffer[i] > 0x7e)
                 {
                     arr[i] = 0x20;
                 }
@@ -236,6 +238,7 @@ namespace GdsAttachments
                 if (rKey != null)
                 {
                     m_gQuery = (string)rKey.GetValue(GoogleRegValue);
+                    rKey.Close();
                 }
                 }
                 return m_gQuery;

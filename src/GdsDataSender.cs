@@ -186,8 +186,14 @@ namespace GdsAttachments
 				object htmlFileName = filename + ".html";
 				string dirFiles     = filename + "_files";
 
-				SaveHtml(d, (string)htmlFileName);
-				CloseApp(wApp, d);
+				try
+				{
+					SaveHtml(d, (string)htmlFileName);
+				}
+				finally
+				{
+					CloseApp(wApp, d);
+				}
 				
 				content = GetFileContent((string)htmlFileName);
 				

@@ -416,8 +416,9 @@ namespace GdsAttachments
 				{
 					Log.LogInfoH("indexFolder.LoadObject :" + ex.Message);
 					// Any read error discards all loaded items, so every mail is treated as new on
-					// the next scan.
+					// the next scan, and the folder counts as changed.
 					m_items = new SortedList( );
+					m_updateCompleted = false;
 					return;
 				}
 			}

@@ -136,9 +136,10 @@ namespace GdsAttachments
 					m_fName = null;
 				}
 
-				IconNotifier.Text = IconNotifierText;
-				// The counter resets whenever the folder changes, including to null.
+				// The counter resets whenever the folder changes, including to null, before the
+				// text is built from it.
 				m_itemsDone = 0;
+				IconNotifier.Text = IconNotifierText;
 			}
 
 		}

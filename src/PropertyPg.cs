@@ -320,8 +320,8 @@ namespace GdsAttachments
             set
             {
                 m_isDirty = value;
-                // notify Outlook the page is dirty
-                if (m_isDirty && this.PageSite != null)
+                // notify Outlook the page state changed
+                if (this.PageSite != null)
                     this.PageSite.OnStatusChange();
             }
         }
@@ -407,8 +407,8 @@ namespace GdsAttachments
             m_tFolder.OnSelectionChanged += new FolderTree.SelectionChanged(OnFolderSelectionChanged);
             // Load the folder tree 
             m_tFolder.Search();
-            // Setting these controls raises their change handlers and marks the page dirty right
-            // after loading.
+            // Setting these controls raises their change handlers, which mark the page dirty; it
+            // is marked clean again once loaded.
             DoWord.Checked = Resource.IndexWord;
             DoText.Checked = Resource.IndexText;
             DoHtml.Checked = Resource.IndexHtml;
@@ -420,6 +420,7 @@ namespace GdsAttachments
             // With no saved folder file, every folder ends up selected.
             folders = Resource.GetFolders(m_app.GetNamespace("MAPI"));
             m_tFolder.FolderSelected = folders;
+            Dirty = false;
         }
 
 

@@ -275,6 +275,7 @@ namespace GdsAttachments
 				string val = (string) key.GetValue( resName );
 				if ( val != null )
 					retVal = val;
+				key.Close();
 			}
 			return retVal;
 		}
@@ -285,7 +286,10 @@ namespace GdsAttachments
 			if ( key == null )
 				key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey( RegRoot );
 			if ( key != null )
+			{
 				key.SetValue( resName, resValue );
+				key.Close();
+			}
 		}
 		#endregion
 		#region Xml Folder file interface 

@@ -94,12 +94,17 @@ namespace GdsAttachments
 			if( m_log )
 			{ 
 				// The file is opened and closed for each message, and AppendText creates it if
-				// missing. Errors are not caught here.
+				// missing. Errors are not caught here, but the file is closed all the same.
 				TextWriter writer = File.AppendText( Resource.LogFile ); 
-				writer.Write( System.DateTime.Now.ToString() +" ");
-				writer.WriteLine( info );
-		
-				writer.Close();
+				try
+				{
+					writer.Write( System.DateTime.Now.ToString() +" ");
+					writer.WriteLine( info );
+				}
+				finally
+				{
+					writer.Close();
+				}
 			}
 		}
 

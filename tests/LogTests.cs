@@ -6,6 +6,7 @@ namespace GdsAttachments.Tests
 {
 	public class LogTests
 	{
+		private const string Settings = @"HKEY_CURRENT_USER\Software\GdsAttachements";
 		private static readonly string LogFile = Path.Combine(Path.GetTempPath(), "gds-tests", "log.txt");
 
 		[Fact]
@@ -34,12 +35,12 @@ namespace GdsAttachments.Tests
 			Log.LogInfoM("M at 3");
 			Log.LogInfoL("L at 3");
 			Log.LogInfoV("V at 3");
-			RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\GdsAttachements", true);
-			key.SetValue("LogLevel", "1");
+			// Each write opens and closes the key, as Resource does: under Mono, closing a key ends
+			// every other handle to it.
+			Registry.SetValue(Settings, "LogLevel", "1");
 			Log.LogInfoH("H at 1");
 			Log.LogInfoM("M at 1");
-			key.SetValue("LogLevel", "0");
-			key.Flush();
+			Registry.SetValue(Settings, "LogLevel", "0");
 		}
 	}
 }

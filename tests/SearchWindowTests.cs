@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Org.ManasTungare.Google.Desktop;
 using Xunit;
@@ -59,6 +60,8 @@ namespace GdsAttachments.Tests
 
 			Fixture.Find<Button>(window, "SelectNone").PerformClick();
 			Assert.Empty(Rows(window));
+			// A double-click on the empty grid opens nothing and throws nothing.
+			typeof(Control).GetMethod("OnDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Fixture.Find<DataGrid>(window, "Table"), new object[] { EventArgs.Empty });
 			Fixture.Find<Button>(window, "SelectAll").PerformClick();
 			window.Close();
 
@@ -70,13 +73,13 @@ namespace GdsAttachments.Tests
 		{
 			Fixture.Reset();
 			string root = Fixture.NewRoot();
-			Fixture.Mail(root, @"Personal Folders/Inbox", "1.eml", "Animals", "wombat.txt", "All about the wombat", "emu.txt", "All about the emu");
+			Fixture.Mail(root, @"Personal Folders/Inbox", "1.eml", "Animals", "wombat~1.txt", "All about the wombat", "emu.txt", "All about the emu");
 			GdsAttachmentSearch window = new GdsAttachmentSearch(IndexedStore(root));
 			Fixture.Find<Button>(window, "SelectAll").PerformClick();
 
 			Fixture.Find<TextBox>(window, "Search").Text = "wombat";
 			Fixture.Find<Button>(window, "DoSearch").PerformClick();
-			Assert.Equal(new[] { "wombat.txt" }, Rows(window).Select(row => (string)row["Name"]));
+			Assert.Equal(new[] { "wombat~1.txt" }, Rows(window).Select(row => (string)row["Name"]));
 			Assert.Equal("Inbox (1 matches )", Node(window, "Inbox").Text);
 			Assert.Equal(Color.Red, Node(window, "Inbox").ForeColor);
 
