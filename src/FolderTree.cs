@@ -20,7 +20,7 @@ namespace GdsAttachments
 		#region private members
 		private Microsoft.Office.Interop.Outlook.Application m_app ;
 		private TreeView  m_tree = null ;
-		private NewFolder m_OnNewFolder ;
+		private NewFolder m_onNewFolder ;
 		private SelectionChanged m_onSelectionChanged ;
 		#endregion
 		#region ctor
@@ -64,11 +64,11 @@ namespace GdsAttachments
 		 {
 			 get 
 			 {
-				 return m_OnNewFolder ;
+				 return m_onNewFolder ;
 			 }
 			 set
 			 {
-				 m_OnNewFolder = value ;
+				 m_onNewFolder = value ;
 			 }
 		 }
 		 public SelectionChanged OnSelectionChanged
@@ -150,21 +150,21 @@ namespace GdsAttachments
 			{
 				treeNode = AddNode(root, folder );
 				if (treeNode != null)
-					AddChildern(treeNode, folder) ;
+					AddChildren(treeNode, folder) ;
 			}
 			fTree.ExpandAll() ;
 			// Expanding all nodes raises BeforeExpand, which would otherwise make the first click
 			// be ignored.
 			m_ignoreNextClick = false ;
 		}
-		private void AddChildern(TreeNode node, MAPIFolder folder)
+		private void AddChildren(TreeNode node, MAPIFolder folder)
 		{
 			TreeNode treeNode ;
-			foreach (MAPIFolder  childern in folder.Folders)
+			foreach (MAPIFolder  child in folder.Folders)
 			{
-				treeNode = AddNode(node, childern);
+				treeNode = AddNode(node, child);
 				if (treeNode != null)
-					AddChildern(treeNode, childern) ;
+					AddChildren(treeNode, child) ;
 			}
 		}
 		/// <summary>
@@ -184,8 +184,8 @@ namespace GdsAttachments
 					// folder and skips it.
 					m_nodeMap.Add (FolderKey(folder), newNode) ;
 					node.Nodes.Add(newNode) ;
-					if (m_OnNewFolder != null)
-						m_OnNewFolder(folder) ;
+					if (m_onNewFolder != null)
+						m_onNewFolder(folder) ;
 					Log.LogInfoL("Folder Found " + folder.FullFolderPath );
 				}
 			}
@@ -249,9 +249,9 @@ namespace GdsAttachments
 					// unticked.
 					Set(node, bFound) ;
 				}
-				foreach (TreeNode childern in node.Nodes)
+				foreach (TreeNode child in node.Nodes)
 				{
-					SetFolders(childern, folderList) ;
+					SetFolders(child, folderList) ;
 				}
 			}
 		}

@@ -31,7 +31,7 @@ namespace GdsAttachments
         /// Records whether the table shows every attachment or only those returned by GDS. Query
         /// and QueryToGDS set it, and UpdateResultLabel reads it to choose the label text.
         /// </summary>
-        private FilterStatus m_fStaus = FilterStatus.Unfilter;
+        private FilterStatus m_fStatus = FilterStatus.Unfilter;
         private IndexFolder[] m_iFolders = null;
         /// <summary>
         /// A null value means no filter is active. Otherwise it maps each folder key from
@@ -215,7 +215,7 @@ namespace GdsAttachments
         /// <param name="nItems">count of attachments</param>
         private void UpdateResultLabel(int nItems)
         {
-            switch (m_fStaus)
+            switch (m_fStatus)
             {
             case FilterStatus.Unfilter:
                 ResultLabel.Text = nItems.ToString() + " Attachments found in selected folders";
@@ -319,7 +319,7 @@ namespace GdsAttachments
             else
             {
                 m_fData = null;
-                m_fStaus = FilterStatus.Unfilter;
+                m_fStatus = FilterStatus.Unfilter;
                 // Restores the " (n items )" labels that UpdateTree replaced with match counts.
                 InitializeFolderView();
                 UpdateTable();
@@ -365,7 +365,7 @@ namespace GdsAttachments
                 FileItem[] files = gds.Retrieve();
                 GenerateFilterData(files);
                 // A stopped search keeps the pages received so far and is reported as partial.
-                m_fStaus = status.IsStopped ? FilterStatus.PartialFiltered : FilterStatus.Filtered;
+                m_fStatus = status.IsStopped ? FilterStatus.PartialFiltered : FilterStatus.Filtered;
                 
                 Enabled = true;
                 UpdateTable();

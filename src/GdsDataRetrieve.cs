@@ -16,7 +16,7 @@ namespace GdsAttachments
         private const int MaxEmptyQuery = 20;
 
         public delegate void OnDocRetrieve(int nDocRead, int docSelected);
-        public delegate void OnWordRetreive(int nWordRetrieved);
+        public delegate void OnWordRetrieve(int nWordRetrieved);
 
         const string GoogleRegKey = "Software\\Google\\Google Desktop\\API";
         const string GoogleRegValue = "search_url";
@@ -76,14 +76,14 @@ namespace GdsAttachments
             return ret;
         }
 
-        public bool Query(out int nItemRetreived, out int nMaxItems)
+        public bool Query(out int nItemRetrieved, out int nMaxItems)
         {
             int nTotal;
             int results = m_results.Count;
             bool ret = RetrieveFiles(m_query, ref m_nItemsReceived,out nTotal, m_results, m_urls);
             // Counts polls in a row that added no new file. Any new file resets the count to 0.
             m_nEmpty = (results == m_results.Count ? m_nEmpty + 1 : 0);
-            nItemRetreived = m_nItemsReceived;
+            nItemRetrieved = m_nItemsReceived;
             nMaxItems  = nTotal;
             return ret || ( m_nEmpty > MaxEmptyQuery);
         }

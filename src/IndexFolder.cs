@@ -24,7 +24,7 @@ namespace GdsAttachments
 		/// <summary>
 		/// This index is completed or not
 		/// </summary>
-		public bool UpadateComplete
+		public bool UpdateComplete
 		{
 			get { return m_updateCompleted; }
 			// Setting true records the folder's current item and unread counts as the snapshot
@@ -286,14 +286,14 @@ namespace GdsAttachments
 					// Backslashes become "_" first, so they never reach the escaping step below.
 					strPath = strPath.Replace("\\" , "_" );
 
-					ArrayList invalideChar = new ArrayList(Path.InvalidPathChars);
-					invalideChar.AddRange(":/*?\\".ToCharArray() );
+					ArrayList invalidChars = new ArrayList(Path.InvalidPathChars);
+					invalidChars.AddRange(":/*?\\".ToCharArray() );
 
 					string fname = "";
 
 					for( int i = 0 ;i < strPath.Length ; i++ )
 					{
-						if( invalideChar.Contains( strPath[i]) )
+						if( invalidChars.Contains( strPath[i]) )
 						{
 							// Each invalid character becomes "_<code>_". For example, ':' becomes
 							// "_58_".

@@ -87,7 +87,7 @@ namespace GdsAttachments
 			Log.LogInfoL("Indexing Started");
 			m_timer = new Timer();
 			m_timer.Enabled = true;
-			m_timer.Interval = Resource.TimerDely;
+			m_timer.Interval = Resource.TimerDelay;
 			m_timer.Tick += new EventHandler(timer_Tick);
 			m_fIndex = Resource.FolderIndex;
 
@@ -107,7 +107,7 @@ namespace GdsAttachments
 		{
 			if(m_iFolder != null)
 			{
-				m_iFolder.UpadateComplete = false;
+				m_iFolder.UpdateComplete = false;
 				m_iFolder.Save();
 			}
 			Resource.FolderIndex = m_fIndex;
@@ -172,7 +172,7 @@ namespace GdsAttachments
 			{			
 				if(m_items != null)
 				{
-					EndSerachFolder();
+					EndSearchFolder();
 				}
 				 
 				m_fIndex++;
@@ -240,12 +240,12 @@ namespace GdsAttachments
 			}
 		}//SearchInFolder
 		
-		private void EndSerachFolder()
+		private void EndSearchFolder()
 		{
 			// first we remove all the that were not visited in the current index
 			m_iFolder.RemoveNotVisited();
 			// then we set the index complete
-			m_iFolder.UpadateComplete = true;
+			m_iFolder.UpdateComplete = true;
 			m_iFolder.Save();
 			m_iFolder = null;
 			m_items = null;
@@ -283,7 +283,7 @@ namespace GdsAttachments
 			if(m_info.IsPaused)
 			{
 				m_info.IsPaused = false;
-				m_timer.Interval = Resource.TimerDely;
+				m_timer.Interval = Resource.TimerDelay;
 			}
 		}
 		
@@ -302,20 +302,20 @@ namespace GdsAttachments
 
 		private static bool Add(ArrayList folders,Outlook.MAPIFolder folder)
 		{
-			bool adir = false;
+			bool added = false;
 			try
 			{
 				if(folder.DefaultItemType == Outlook.OlItemType.olMailItem)
 				{
 					folders.Add(folder);
-					adir = true;
+					added = true;
 				}
 			}
 			catch(Exception exc)
 			{
 				Log.LogInfoM("WARNING Folder skept since raised "+ exc.Message)	;
 			}
-			return adir;
+			return added;
 		}//Add
 			
 		bool IsSelected(Outlook.MAPIFolder folder)

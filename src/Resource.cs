@@ -72,7 +72,7 @@ namespace GdsAttachments
 		{
 			get { return GetInt("LogFileMaxSize", 2 ); }
 		}
-		public static int MaxGDSTest
+		public static int MaxGdsText
 		{
 			get { return GetInt("MaxGdsText", int.MaxValue ); }
 		}
@@ -117,7 +117,7 @@ namespace GdsAttachments
 			}
 
 		}
-		public static int TimerDely 
+		public static int TimerDelay 
 		{
 			get {
 				return GetInt("Timer", 6000 ) ;
@@ -197,7 +197,7 @@ namespace GdsAttachments
 		{
 			
 			Log.LogInfoH( "Debug " + DebugLevel.ToString() );
-			Log.LogInfoH( "Timer " + TimerDely.ToString() );
+			Log.LogInfoH( "Timer " + TimerDelay.ToString() );
 		}
 		
 		#region  GET Outlook Objects from xml file 
@@ -226,9 +226,9 @@ namespace GdsAttachments
                 MAPIFolder[] allFoldersIn = Indexer.GetAllFolders(ns);
                 // With no saved file, the first quarter of all folders is returned, for example 10
                 // of 40; fewer than 4 folders gives an empty array.
-                int half = allFoldersIn.Length / 4;
-                folders = new MAPIFolder[half];
-                for (int i = 0; i < half; i++)
+                int quarter = allFoldersIn.Length / 4;
+                folders = new MAPIFolder[quarter];
+                for (int i = 0; i < quarter; i++)
                     folders[i] = allFoldersIn[i];
             }
             return folders;

@@ -39,7 +39,7 @@ namespace GdsAttachments.Tests
 				Assert.Empty(Directory.GetFileSystemEntries(Resource.DumpDirectory));
 				Assert.Equal(Fixture.ButtonName, app.ActiveExplorer().CommandBars["Tools"].Controls[Fixture.ButtonName].Caption);
 				Outlook.MAPIFolder inbox = Fixture.Folder(app, @"\\Personal Folders\Inbox");
-				Assert.True(Fixture.Pump(() => Fixture.Index(inbox).UpadateComplete));
+				Assert.True(Fixture.Pump(() => Fixture.Index(inbox).UpdateComplete));
 
 				ToolsItem(app, Fixture.ButtonName).PerformClick();
 				Assert.Single(Application.OpenForms.OfType<GdsAttachmentSearch>());
@@ -81,7 +81,7 @@ namespace GdsAttachments.Tests
 			Assert.Throws<ArgumentException>(() => app.ActiveExplorer().CommandBars["Tools"].Controls[Fixture.ButtonName]);
 			Assert.Equal(0, Resource.FolderIndex);
 			IndexFolder index = Fixture.Index(Fixture.Folder(app, @"\\Personal Folders"));
-			Assert.False(index.UpadateComplete);
+			Assert.False(index.UpdateComplete);
 			Assert.Equal(new[] { "first.txt" }, index.Items[0].Attachments);
 		}
 

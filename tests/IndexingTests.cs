@@ -24,7 +24,7 @@ namespace GdsAttachments.Tests
 			Connect addIn = Fixture.Start(app);
 			try
 			{
-				Assert.True(Fixture.Pump(() => Fixture.Index(inbox).UpadateComplete));
+				Assert.True(Fixture.Pump(() => Fixture.Index(inbox).UpdateComplete));
 
 				IndexItem item = Fixture.Index(inbox)[mail.EntryID];
 				Assert.Equal(new[] { "report.txt", "plan.txt" }, item.Attachments);
@@ -65,7 +65,7 @@ namespace GdsAttachments.Tests
 			Connect addIn = Fixture.Start(app);
 			try
 			{
-				Assert.True(Fixture.Pump(() => Fixture.Index(Fixture.Folder(app, @"\\Personal Folders\Inbox")).UpadateComplete, 120000));
+				Assert.True(Fixture.Pump(() => Fixture.Index(Fixture.Folder(app, @"\\Personal Folders\Inbox")).UpdateComplete, 120000));
 
 				FileItem[] sent = Fixture.QueryGds("platypus committee");
 				Assert.Equal(new[] { "minutes.doc" }, sent.Select(file => file.fileName));

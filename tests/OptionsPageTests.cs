@@ -43,7 +43,7 @@ namespace GdsAttachments.Tests
 				Assert.Equal(".bin", Resource.ExtensionToRemove);
 				Assert.Equal(new[] { inbox.EntryID }, Resource.GetFolders(app.GetNamespace("MAPI")).Select(folder => folder.EntryID));
 				// The indexer restarted.
-				Assert.True(Fixture.Pump(() => Fixture.Index(inbox).UpadateComplete));
+				Assert.True(Fixture.Pump(() => Fixture.Index(inbox).UpdateComplete));
 			}
 			finally
 			{

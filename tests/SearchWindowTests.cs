@@ -24,7 +24,7 @@ namespace GdsAttachments.Tests
 				Outlook.Items items = folder.Items;
 				for (object mail = items.GetFirst(); mail != null; mail = items.GetNext())
 					index.Add((Outlook.MailItem)mail);
-				index.UpadateComplete = true;
+				index.UpdateComplete = true;
 				index.Save();
 			}
 			return app.GetNamespace("MAPI");
