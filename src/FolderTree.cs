@@ -240,8 +240,7 @@ namespace GdsAttachments
 		{
 			if (node != null)
 			{
-				object val = node.Tag ;
-				MAPIFolder folder = val as MAPIFolder ;
+				MAPIFolder folder = node.Tag as MAPIFolder ;
 				if (folder != null)
 				{
 					bool bFound = folderList.Contains(folder.EntryID + folder.StoreID) ;

@@ -196,8 +196,7 @@ namespace GdsAttachments
                 "&flags=512&format=xml&start=" + start.ToString() +
                 "&num=20";
 
-            XmlTextReader reader;
-            reader = new XmlTextReader(ParsedFile(str));
+            XmlTextReader reader = new XmlTextReader(ParsedFile(str));
             // With no resolver, external entities and DTDs are not fetched.
             reader.XmlResolver = null;
             return reader;

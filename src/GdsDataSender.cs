@@ -134,7 +134,7 @@ namespace GdsAttachments
 					content = GetExcelFile(filename);
 					break;
 				default:
-					Log.LogInfoH("WARNING: Extension "+ ext.ToString()+" not handled");
+					Log.LogInfoH("WARNING: Extension "+ ext +" not handled");
 					break;
 			}//switch
 			return content;
@@ -183,22 +183,22 @@ namespace GdsAttachments
 			Word.Document d = OpenDoc(wApp, filename);
 			if(d != null)
 			{
-				object htmlFileName = filename + ".html";
+				string htmlFileName = filename + ".html";
 				string dirFiles     = filename + "_files";
 
 				try
 				{
-					SaveHtml(d, (string)htmlFileName);
+					SaveHtml(d, htmlFileName);
 				}
 				finally
 				{
 					CloseApp(wApp, d);
 				}
 				
-				content = GetFileContent((string)htmlFileName);
+				content = GetFileContent(htmlFileName);
 				
 				//clean up
-				Files.Delete((string)htmlFileName);
+				Files.Delete(htmlFileName);
 				if(Directory.Exists(dirFiles))
 				{
 					DeleteAllFiles(dirFiles);
@@ -231,18 +231,18 @@ namespace GdsAttachments
 
 			try
 			{
-				object obSave = System.Reflection.Missing.Value;
+				object nullobj = System.Reflection.Missing.Value;
 
-				object docName  = (object)filename;
-				object readOnly = (object)true  ;
-				object visible  = (object)false ;
+				object docName  = filename;
+				object readOnly = true  ;
+				object visible  = false ;
 
-				object pwd      = (object)"xcxcxcx";
+				object pwd      = "xcxcxcx";
 				object blank    = pwd;
 		
-				doc = wApp.Documents.Open(ref docName, ref obSave, ref readOnly, ref visible, 
-					ref pwd,    ref pwd, ref obSave,    ref blank, ref blank, ref obSave, ref obSave, 
-					ref obSave, ref obSave, ref obSave, ref obSave, ref obSave);
+				doc = wApp.Documents.Open(ref docName, ref nullobj, ref readOnly, ref visible, 
+					ref pwd,    ref pwd, ref nullobj,    ref blank, ref blank, ref nullobj, ref nullobj, 
+					ref nullobj, ref nullobj, ref nullobj, ref nullobj, ref nullobj);
 			}
 			catch(Exception exc)
 			{

@@ -256,11 +256,9 @@ namespace GdsAttachments
 			// Replace the prefix  by ""
 			string strDir = vDir.Replace("\\\\" + Resource.GdsKeyEntry + "\\" , "" );
 
+			char[] delimiter = {'\\'};
 
-			string s2Char = strDir;
-			char[] delimiter = {(char)'\\'};
-
-			string[] dirs = s2Char.Split(delimiter);
+			string[] dirs = strDir.Split(delimiter);
 
 			// Fewer than two segments makes these indexes throw IndexOutOfRangeException.
 			folderKey = dirs[0];
@@ -429,7 +427,6 @@ namespace GdsAttachments
 		private Outlook.Attachment[] Attachments(Outlook.MailItem mail )
 		{
 			ArrayList listAtt   = new ArrayList( mail.Attachments.Count );
-			int       nAttachs  = mail.Attachments.Count;
 			
 			// An attachment whose FileName cannot be read is skipped silently.
 			foreach( Outlook.Attachment at in mail.Attachments )

@@ -6,10 +6,7 @@ using System.Windows.Forms;
 
 namespace GdsAttachments
 {
-    using System;
     using System.Diagnostics;
-    using System.Windows.Forms;
-    using Microsoft.Office.Interop.Outlook;
     /// <summary>
     /// Options page that Outlook hosts as a tab. Controls load from Resource on Load and write back
     /// only in Apply, with the Dirty flag telling Outlook when Apply is allowed.

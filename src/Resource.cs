@@ -91,8 +91,7 @@ namespace GdsAttachments
 		{
 			get 
 			{ 
-				string val = GetString("DumpDir", Environment.GetFolderPath( System.Environment.SpecialFolder.ApplicationData ) + @"\GdsAttachmentIndexes\GdsAttachementIndexerTempDir\" ); 
-				return val; 
+				return GetString("DumpDir", Environment.GetFolderPath( System.Environment.SpecialFolder.ApplicationData ) + @"\GdsAttachmentIndexes\GdsAttachementIndexerTempDir\" ); 
 			}
 		}
 
@@ -171,24 +170,21 @@ namespace GdsAttachments
         public static string WebPropertyPageHelp
         {
             get {
-                string name = WebHelpRoot + GetString("WebPropertyPageHelp", "OptionPanelHelp.html" );
-                return name;
+                return WebHelpRoot + GetString("WebPropertyPageHelp", "OptionPanelHelp.html" );
             }
         }
         public static string WebSearchPanelHelp
         {
             get {
 
-                string name = WebHelpRoot + GetString("WebSearchPanelHelp", "SearchPanelHelp.html" );
-                return name;
+                return WebHelpRoot + GetString("WebSearchPanelHelp", "SearchPanelHelp.html" );
             }
         }
         public static string WebTrayIconHelp
         {
             get
             {
-                string name = WebHelpRoot + GetString("WebTrayIconHelp", "TrayIconHelp.html");
-                return name;
+                return WebHelpRoot + GetString("WebTrayIconHelp", "TrayIconHelp.html");
             }
         }
 
@@ -417,8 +413,7 @@ namespace GdsAttachments
 				{
 				    // Folders from stores that are no longer available fail here; they are logged
 				    // and dropped, so the result can be shorter than the input.
-				    object  val  = ns.GetFolderFromID( folders[i].entryID, folders[i].storeID );
-				    MAPIFolder folder = val as MAPIFolder;
+				    MAPIFolder folder = ns.GetFolderFromID( folders[i].entryID, folders[i].storeID );
 				    if ( folder != null )
 					    l.Add( folder );
 				}
